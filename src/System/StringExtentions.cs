@@ -75,4 +75,54 @@ public static class StringExtentions
         string suffix = newValue.ToString("D5"); // 5 位数
         return format + suffix;
     }
+
+    /// <summary>
+    /// 转换为 long，无法转换时为 0
+    /// </summary>
+    public static long ToLong(this string? value) => long.TryParse(value, NumberStyles.Any, CultureInfo.InvariantCulture, out var result) ? result : 0;
+
+    /// <summary>
+    /// 转换为 int，无法转换时为 0
+    /// </summary>
+    public static int ToInt(this string? value) => int.TryParse(value, NumberStyles.Any, CultureInfo.InvariantCulture, out var result) ? result : 0;
+
+    /// <summary>
+    /// 转换为 double，无法转换时为 0
+    /// </summary>
+    public static double ToDouble(this string? value) => double.TryParse(value, NumberStyles.Any, CultureInfo.InvariantCulture, out var result) ? result : 0D;
+
+    /// <summary>
+    /// 转换为 float，无法转换时为 0
+    /// </summary>
+    public static float ToFloat(this string? value) => float.TryParse(value, NumberStyles.Any, CultureInfo.InvariantCulture, out var result) ? result : 0F;
+
+    /// <summary>
+    /// 转换为 decimal，无法转换时为 0
+    /// </summary>
+    public static decimal ToDecimal(this string? value) => decimal.TryParse(value, NumberStyles.Any, CultureInfo.InvariantCulture, out var result) ? result : 0M;
+
+    /// <summary>
+    /// 转换为 DateTime，无法转换时为 <see cref="DateTime.MinValue"/>
+    /// </summary>
+    public static DateTime ToDateTime(this string? value) => DateTime.TryParse(value, CultureInfo.InvariantCulture, DateTimeStyles.None, out var result) ? result : DateTime.MinValue;
+
+    /// <summary>
+    /// 转换为 bool（true/false、1/0），无法转换时为 false
+    /// </summary>
+    public static bool ToBoolean(this string? value) => value.ToBoolean(false);
+
+    /// <summary>
+    /// 转换为 bool（true/false、1/0），无法转换时为默认值
+    /// </summary>
+    /// <param name="value">字符串</param>
+    /// <param name="defaultValue">默认值</param>
+    public static bool ToBoolean(this string? value, bool defaultValue)
+    {
+        return value?.Trim() switch
+        {
+            "1" => true,
+            "0" => false,
+            _ => bool.TryParse(value, out var result) ? result : defaultValue
+        };
+    }
 }

@@ -3,7 +3,6 @@ using Furion.Authorization;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Http;
 using RenneVik.Caching;
-using RenneVik.DataAccess.SqlSugar;
 using RenneVik.Enums;
 
 namespace RenneVik.AspNetCore;

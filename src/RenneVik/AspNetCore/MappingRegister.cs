@@ -20,24 +20,24 @@ public class MappingRegister : IRegister
         // 数据库字段（string）=> 类（long、double、float、decimal、bool、int、DateTime）
         config
         .ForType<string, long>()
-        .Map( dest => dest, src => string.IsNullOrWhiteSpace( src ) ? 0 : src.ToLong() );
+        .MapWith( src => string.IsNullOrWhiteSpace( src ) ? 0 : src.ToLong() );
         config
         .ForType<string, double>()
-        .Map( dest => dest, src => string.IsNullOrWhiteSpace( src ) ? 0D : src.ToDouble() );
+        .MapWith( src => string.IsNullOrWhiteSpace( src ) ? 0D : src.ToDouble() );
         config
         .ForType<string, float>()
-        .Map( dest => dest, src => string.IsNullOrWhiteSpace( src ) ? 0F : src.ToFloat() );
+        .MapWith( src => string.IsNullOrWhiteSpace( src ) ? 0F : src.ToFloat() );
         config
         .ForType<string, decimal>()
-        .Map( dest => dest, src => string.IsNullOrWhiteSpace( src ) ? 0M : src.ToDecimal() );
+        .MapWith( src => string.IsNullOrWhiteSpace( src ) ? 0M : src.ToDecimal() );
         config
         .ForType<string, bool>()
-        .Map( dest => dest, src => string.IsNullOrWhiteSpace( src ) ? false : src.ToBoolean() );
+        .MapWith( src => string.IsNullOrWhiteSpace( src ) ? false : src.ToBoolean() );
         config
         .ForType<string, int>()
-        .Map( dest => dest, src => string.IsNullOrWhiteSpace( src ) ? 0 : src.ToInt() );
+        .MapWith( src => string.IsNullOrWhiteSpace( src ) ? 0 : src.ToInt() );
         config
         .ForType<string, DateTime>()
-        .Map( dest => dest, src => string.IsNullOrWhiteSpace( src ) ? SqlDateTime.MinValue.Value : src.ToDateTime() );
+        .MapWith( src => string.IsNullOrWhiteSpace( src ) ? SqlDateTime.MinValue.Value : src.ToDateTime() );
     }
 }

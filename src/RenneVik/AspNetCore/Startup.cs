@@ -4,15 +4,15 @@ using System.Text;
 using System.Text.Encodings.Web;
 using System.Text.Unicode;
 using Furion;
-using Furion.Logging;
 using Furion.SpecificationDocument;
 using Furion.VirtualFileServer;
 using IGeekFan.AspNetCore.Knife4jUI;
-using Lazy.Captcha.Core;
 using Mapster;
 using Microsoft.AspNetCore.Authentication.JwtBearer;
+using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.HttpOverrides;
 using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.Mvc.Infrastructure;
 using Microsoft.IdentityModel.Tokens;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
@@ -21,7 +21,6 @@ using RenneVik.AspNetCore.Configuration;
 using RenneVik.AspNetCore.Extensions;
 using RenneVik.AspNetCore.Middlewares;
 using RenneVik.Caching;
-using RenneVik.Localization;
 using RenneVik.Service;
 
 namespace RenneVik.AspNetCore;
@@ -29,6 +28,48 @@ namespace RenneVik.AspNetCore;
 [AppStartup(int.MaxValue)]
 public class Startup : AppStartup
 {
+    /// <summary>
+    /// 配置应用程序的服务。
+    /// </summary>
+    /// <param name="services">服务集合。</param>
+    public void ConfigureServices(IServiceCollection services)
+    {
+        // 注册控制器，使用 NewtonsoftJson 序列化
+        services.AddControllers().AddNewtonsoftJson(SetNewtonsoftJsonOptions);
+
+        // 注册统一返回值、规范化文档（包装响应过滤器）和跨域
+        services.AddUnifyResult<ResponseProvider>();
+        services.AddInject();
+        services.ConfigureSwaggerGen(options => options.OperationFilter<ResponseOperationFilter>());
+        services.AddCorsAccessor();
+
+        // 注册 JWT 认证，32 位令牌通过 ICache 检索认证票据
+        var jwtSettings = App.Configuration.GetSection("JWTSettings");
+        services.AddAuthentication(JwtBearerDefaults.AuthenticationScheme).AddJwtBearer(options =>
+        {
+            options.UseSecurityTokenValidators = true;
+            options.SecurityTokenValidators.Add(new CachingSecurityToken());
+            options.TokenValidationParameters = new TokenValidationParameters
+            {
+                IssuerSigningKey = new SymmetricSecurityKey(Encoding.UTF8.GetBytes(jwtSettings["IssuerSigningKey"] ?? string.Empty)),
+                ValidIssuer = jwtSettings["ValidIssuer"],
+                ValidAudience = jwtSettings["ValidAudience"]
+            };
+        });
+        services.AddSingleton<IAuthorizationHandler, JwtHandler>();
+
+        // 注册 SignalR、限流和缺省请求处理
+        services.AddSignalR(SetNewtonsoftJsonSetting);
+        services.AddMemoryCache();
+        services.AddRateLimit();
+        services.AddDefaultRequestHandler();
+
+        // 注册 Xlsx 文件结果执行器、Redis 连接池和 Mapster 映射配置
+        services.AddSingleton<IActionResultExecutor<XlsxFileResult>, XlsxFileResultExecutor>();
+        services.AddSingleton<IConnectionPool, ConnectionPool>();
+        TypeAdapterConfig.GlobalSettings.Scan(typeof(Startup).Assembly);
+    }
+
     /// <summary>
     /// 配置应用程序的请求管道。
     /// </summary>

@@ -141,6 +141,12 @@ public partial class UserManager : IUserManager, IScoped, IPrivateDependency
         return GetValue<string>(claimType) ?? string.Empty;
     }
 
+    private long GetProjectId()
+    {
+        var projectId = GetValue<long>("http://schemas.xmlsoap.org/ws/2009/09/identity/claims/ExampleUser/account/projectid");
+        return projectId != 0 ? projectId : GetValue<long>("ProjectId");
+    }
+
     private string GetProjectName()
     {
         var projectName = GetValue("http://schemas.xmlsoap.org/ws/2009/09/identity/claims/ExampleUser/account/projectname");

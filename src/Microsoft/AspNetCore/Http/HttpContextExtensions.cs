@@ -2,6 +2,7 @@ using Furion.Extensions;
 using Microsoft.Extensions.Primitives;
 using Newtonsoft.Json;
 using RenneVik;
+using RenneVik.AspNetCore;
 using RenneVik.Enums;
 
 namespace Microsoft.AspNetCore.Http;
@@ -81,5 +82,15 @@ public static class HttpContextExtensions
         // 比较当前用户声明中的账户类型是否为超级管理员
         var accountType = context?.User?.FindFirst("http://schemas.xmlsoap.org/ws/2009/09/identity/claims/VelraTro/account/type")?.Value;
         return string.Equals(accountType?.Trim(), AccountTypeEnum.SuperAdmin.ToString(), StringComparison.OrdinalIgnoreCase);
+    }
+
+    /// <summary>
+    /// 获取当前请求的客户端信息。
+    /// </summary>
+    /// <param name="context">HttpContext对象。</param>
+    /// <returns><see cref="ClientInfo"/> 客户端信息。</returns>
+    public static ClientInfo GetClientInfo(this HttpContext context)
+    {
+        return new ClientInfo(context.Request);
     }
 }

@@ -1,0 +1,3 @@
+using Furion;
+
+Serve.Run(RunOptions.Default.AddConfigAndWebComponent());

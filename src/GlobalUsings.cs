@@ -1,0 +1,2 @@
+global using Furion;
+global using Furion.Localization;
