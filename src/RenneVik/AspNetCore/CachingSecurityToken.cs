@@ -1,3 +1,4 @@
+using System.IdentityModel.Tokens.Jwt;
 using System.Security.Claims;
 using System.Text.RegularExpressions;
 using Furion;
@@ -69,7 +70,11 @@ public class CachingSecurityToken : ISecurityTokenValidator
 
         var ticket = _cache.Retrieve<AuthenticationTicket>(securityToken,CacheType.Token);
         if (ticket is not null)
+        {
+            // 认证处理程序只接受带有已验证令牌的结果
+            validatedToken = new JwtSecurityToken(claims: ticket.Principal.Claims);
             return ticket.Principal;
+        }
         return null;
     }
 

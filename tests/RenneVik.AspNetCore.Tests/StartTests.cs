@@ -1,0 +1,38 @@
+using Furion;
+using Microsoft.Extensions.Configuration;
+using SixLabors.ImageSharp;
+
+namespace RenneVik.AspNetCore.Tests;
+
+[Collection("app")]
+public class StartTests(AppFixture app)
+{
+    [Fact]
+    public void Config_objects_and_merged_prefixes_reach_configuration()
+    {
+        Assert.Equal("x", App.Configuration["Demo:Name"]);
+        Assert.Equal("y", App.Configuration["Unnamed"]);
+        var prefixes = App.Configuration.GetSection("AppSettings:SupportPackageNamePrefixs").Get<string[]>();
+        Assert.Equal(["Other.", "RenneVik.", "VelraTro.", "Extra."], prefixes);
+    }
+
+    [Fact]
+    public async Task Pipeline_serves_static_files_resized_images_and_cors()
+    {
+        var file = await app.Client.GetAsync("/hello.txt");
+        Assert.Equal("hello", await file.Content.ReadAsStringAsync());
+        Assert.Equal("text/plain", file.Content.Headers.ContentType?.MediaType);
+        Assert.True(file.Headers.Contains("Technical-Support"));
+
+        var image = await app.Client.GetAsync("/pic.png?width=40");
+        Assert.Equal("image/png", image.Content.Headers.ContentType?.MediaType);
+        var info = Image.Identify(await image.Content.ReadAsStreamAsync());
+        Assert.Equal((40, 30), (info.Width, info.Height));
+
+        var preflight = new HttpRequestMessage(HttpMethod.Options, "/test/text");
+        preflight.Headers.Add("Origin", "http://example.test");
+        preflight.Headers.Add("Access-Control-Request-Method", "GET");
+        var cors = await app.Client.SendAsync(preflight);
+        Assert.Equal("*", cors.Headers.GetValues("Access-Control-Allow-Origin").Single());
+    }
+}
