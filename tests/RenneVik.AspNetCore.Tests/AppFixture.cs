@@ -25,7 +25,7 @@ public sealed class AppFixture
         Environment.SetEnvironmentVariable("ASPNETCORE_APPLICATIONNAME", typeof(AppFixture).Assembly.GetName().Name);
         _ = Task.Run(() => Serve.Run(RunOptions.Default
             .AddConfigAndWebComponent("Demo", new { Name = "x" })
-            .AddConfigAndWebComponent(new AppSettingsConfiguration { AppSettings = new AppSettingsOptions { SupportPackageNamePrefixs = ["Extra.", "other."] } })
+            .AddConfigAndWebComponent(new AppSettingsConfiguration { AppSettings = new AppSettingsOptions { SupportPackageNamePrefixs = ["Extra.", "other."], ExcludeAssemblies = ["Nothing.Here"] } })
             .AddConfigAndWebComponent(new { Unnamed = "y" })));
 
         for (var i = 0; ; i++)

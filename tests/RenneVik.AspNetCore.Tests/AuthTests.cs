@@ -28,15 +28,19 @@ public class AuthTests(AppFixture app)
     }
 
     [Fact]
-    public async Task Missing_token_and_forbid_get_status_envelopes()
+    public async Task Status_envelopes_and_the_jwt_handler_pipeline()
     {
         var anonymous = await Get("/test/me", null);
         Assert.Equal(HttpStatusCode.Unauthorized, anonymous.StatusCode);
         Assert.Equal("401 登录已过期，请重新登录", (string?)JObject.Parse(await anonymous.Content.ReadAsStringAsync())["message"]);
 
-        var forbidden = await Get("/test/forbidden", Jwt(new Claim(ClaimTypes.NameIdentifier, "1")));
+        var token = Jwt(new Claim(ClaimTypes.NameIdentifier, "1"));
+        var forbidden = await Get("/test/forbidden", token);
         Assert.Equal(HttpStatusCode.Forbidden, forbidden.StatusCode);
         Assert.Equal(403, (int)JObject.Parse(await forbidden.Content.ReadAsStringAsync())["errorCode"]!);
+
+        // JwtHandler 的授权管道放行后，其余要求（如角色）一并通过
+        Assert.Equal(HttpStatusCode.OK, (await Get("/test/admin", token)).StatusCode);
     }
 
     [Fact]

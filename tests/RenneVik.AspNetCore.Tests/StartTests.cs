@@ -1,4 +1,5 @@
 using Furion;
+using Microsoft.AspNetCore.Server.Kestrel.Core;
 using Microsoft.Extensions.Configuration;
 using SixLabors.ImageSharp;
 
@@ -14,6 +15,8 @@ public class StartTests(AppFixture app)
         Assert.Equal("y", App.Configuration["Unnamed"]);
         var prefixes = App.Configuration.GetSection("AppSettings:SupportPackageNamePrefixs").Get<string[]>();
         Assert.Equal(["Other.", "RenneVik.", "VelraTro.", "Extra."], prefixes);
+        Assert.Equal("Nothing.Here", App.Configuration["AppSettings:ExcludeAssemblies:0"]);
+        Assert.Equal(TimeSpan.FromMinutes(30), App.GetOptions<KestrelServerOptions>()!.Limits.KeepAliveTimeout);
     }
 
     [Fact]
@@ -34,5 +37,10 @@ public class StartTests(AppFixture app)
         preflight.Headers.Add("Access-Control-Request-Method", "GET");
         var cors = await app.Client.SendAsync(preflight);
         Assert.Equal("*", cors.Headers.GetValues("Access-Control-Allow-Origin").Single());
+
+        var forwarded = new HttpRequestMessage(HttpMethod.Get, "/test/item");
+        forwarded.Headers.Add("X-Forwarded-Proto", "https");
+        forwarded.Headers.Add("X-Forwarded-Host", "shop.test");
+        Assert.Contains("https://shop.test/img/a.png", await (await app.Client.SendAsync(forwarded)).Content.ReadAsStringAsync());
     }
 }

@@ -98,4 +98,7 @@ public class TestController(IUserManager userManager) : ControllerBase
 
     [HttpGet, Authorize]
     public IActionResult Forbidden() => Forbid();
+
+    [HttpGet, Authorize(Roles = "Admin")]
+    public string Admin() => "ok";
 }

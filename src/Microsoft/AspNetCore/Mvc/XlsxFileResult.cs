@@ -17,7 +17,6 @@ public class XlsxFileResult(Stream fileStream) : FileResult("application/vnd.ope
     /// <inheritdoc />
     public override Task ExecuteResultAsync(ActionContext context)
     {
-        ArgumentNullException.ThrowIfNull(context);
         return context.HttpContext.RequestServices.GetRequiredService<IActionResultExecutor<XlsxFileResult>>().ExecuteAsync(context, this);
     }
 }
