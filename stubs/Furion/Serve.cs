@@ -21,7 +21,7 @@ public static class Serve
     /// <summary>
     /// 构建应用
     /// </summary>
-    public static WebApplication Build(RunOptions options, string[] args)
+    private static WebApplication Build(RunOptions options, string[] args)
     {
         var builder = WebApplication.CreateBuilder(args);
         App.Configuration = builder.Configuration;
