@@ -35,7 +35,7 @@ public static class StringExtentions
         {
             // Seeding 0 with a one-day expiry means the first increment of the day returns 1, and
             // old keys expire on their own.
-            redis.StringSet(redisKey, 0, TimeSpan.FromDays(1));
+            redis.StringSet(redisKey, 0, TimeSpan.FromDays(1), When.NotExists);
         }
 
         // 原子递增，返回“新值”并写回 Redis
@@ -66,7 +66,7 @@ public static class StringExtentions
         {
             // The seed is the same as in the synchronous version, so both methods share one
             // counter per key.
-            await redis.StringSetAsync(redisKey, 0, TimeSpan.FromDays(1)).ConfigureAwait(false);
+            await redis.StringSetAsync(redisKey, 0, TimeSpan.FromDays(1), When.NotExists).ConfigureAwait(false);
         }
 
         // 原子递增，返回“新值”并写回 Redis

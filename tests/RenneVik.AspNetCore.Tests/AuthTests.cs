@@ -39,8 +39,9 @@ public class AuthTests(AppFixture app)
         Assert.Equal(HttpStatusCode.Forbidden, forbidden.StatusCode);
         Assert.Equal(403, (int)JObject.Parse(await forbidden.Content.ReadAsStringAsync())["errorCode"]!);
 
-        // JwtHandler 的授权管道放行后，其余要求（如角色）一并通过
-        Assert.Equal(HttpStatusCode.OK, (await Get("/test/admin", token)).StatusCode);
+        // PC 端非超级管理员须具备终点声明的角色
+        Assert.Equal(HttpStatusCode.Forbidden, (await Get("/test/admin", token)).StatusCode);
+        Assert.Equal(HttpStatusCode.OK, (await Get("/test/admin", Jwt(new Claim(ClaimTypes.NameIdentifier, "1"), new Claim(ClaimTypes.Role, "Admin")))).StatusCode);
     }
 
     [Fact]

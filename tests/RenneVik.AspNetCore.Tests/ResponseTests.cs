@@ -30,6 +30,7 @@ public class ResponseTests(AppFixture app)
     {
         var fail = await GetJson("/test/fail");
         Assert.Equal("boom", (string?)fail["message"]);
+        Assert.Equal(500, (int)fail["errorCode"]!);
         Assert.Equal(1, (int)fail["type"]!);
 
         var response = await app.Client.PostAsync("/test/echo", new StringContent("{}", Encoding.UTF8, "application/json"));

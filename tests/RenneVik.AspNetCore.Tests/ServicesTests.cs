@@ -92,4 +92,12 @@ public class ServicesTests(AppFixture app)
         var ttl = await ConnectionMultiplexer.Connect("127.0.0.1:6379").GetDatabase().KeyTimeToLiveAsync(prefix + today);
         Assert.InRange(ttl!.Value, TimeSpan.FromHours(23), TimeSpan.FromDays(1));
     }
+
+    [Fact]
+    public async Task Serial_numbers_stay_unique_when_the_first_calls_of_a_day_come_together()
+    {
+        var prefix = "SN" + Guid.NewGuid().ToString("N");
+        var numbers = await Task.WhenAll(Enumerable.Range(0, 50).Select(_ => prefix.ToNewByDateAsync()));
+        Assert.Equal(50, numbers.Distinct().Count());
+    }
 }

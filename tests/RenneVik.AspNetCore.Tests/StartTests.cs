@@ -16,7 +16,8 @@ public class StartTests(AppFixture app)
         var prefixes = App.Configuration.GetSection("AppSettings:SupportPackageNamePrefixs").Get<string[]>();
         Assert.Equal(["Other.", "RenneVik.", "VelraTro.", "Extra."], prefixes);
         Assert.Equal("Nothing.Here", App.Configuration["AppSettings:ExcludeAssemblies:0"]);
-        Assert.Equal(TimeSpan.FromMinutes(30), App.GetOptions<KestrelServerOptions>()!.Limits.KeepAliveTimeout);
+        var limits = App.GetOptions<KestrelServerOptions>()!.Limits;
+        Assert.Equal((TimeSpan.FromMinutes(30), TimeSpan.FromSeconds(30), 30_000_000L), (limits.KeepAliveTimeout, limits.RequestHeadersTimeout, limits.MaxRequestBodySize));
     }
 
     [Fact]

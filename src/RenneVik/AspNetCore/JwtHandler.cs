@@ -48,6 +48,9 @@ public class JwtHandler : AppAuthorizeHandler
             return Task.FromResult( true );
         }
 
-        return Task.FromResult( true );
+        // 须具备终点声明的角色之一
+        var authorizeData = httpContext.GetEndpoint()?.Metadata.GetOrderedMetadata<IAuthorizeData>() ?? [];
+        return Task.FromResult( authorizeData.Where( u => !string.IsNullOrWhiteSpace( u.Roles ) )
+            .All( u => u.Roles.Split( ',' ).Any( role => httpContext.User.IsInRole( role.Trim() ) ) ) );
     }
 }

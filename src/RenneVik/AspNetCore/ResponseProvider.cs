@@ -176,7 +176,7 @@ public class ResponseProvider : IUnifyResultProvider
 
         return new Response<object>
         {
-            ErrorCode = GetErrorCode(type),
+            ErrorCode = GetErrorCode(type, statusCode),
             Message = message,
             Data = data,
             Type = type,

@@ -25,8 +25,8 @@ public class WebComponent : IWebComponent
         builder.WebHost.ConfigureKestrel(u =>
         {
             u.Limits.KeepAliveTimeout = TimeSpan.FromMinutes(30);
-            u.Limits.RequestHeadersTimeout = TimeSpan.FromMinutes(30);
-            u.Limits.MaxRequestBodySize = null; // 设置为 null 以禁用请求体大小限制
+            u.Limits.RequestHeadersTimeout = TimeSpan.FromSeconds(30);
+            u.Limits.MaxRequestBodySize = 30_000_000; // 请求体大小上限约 30 MB
         });
     }
 }

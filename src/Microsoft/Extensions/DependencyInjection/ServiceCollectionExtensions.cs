@@ -1,6 +1,7 @@
 using AspNetCoreRateLimit;
 using Furion;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.Configuration;
 
 namespace Microsoft.Extensions.DependencyInjection;
 
@@ -28,27 +29,27 @@ public static partial class ServiceCollectionExtensions
     {
         // 加载配置
         var ipConfiguration = App.Configuration.GetSection( "IpRateLimiting" );
-        if ( ipConfiguration != null )
+        if ( ipConfiguration.Exists() )
         {
             services.Configure<IpRateLimitOptions>( ipConfiguration );
             hasIpRateLimit = true;
         }
 
         var ipPolicyConfiguration = App.Configuration.GetSection( "IpRateLimitPolicies" );
-        if ( ipConfiguration != null )
+        if ( ipPolicyConfiguration.Exists() )
         {
             services.Configure<IpRateLimitPolicies>( ipPolicyConfiguration );
         }
 
         var clientConfiguration = App.Configuration.GetSection( "ClientRateLimiting" );
-        if ( clientConfiguration != null )
+        if ( clientConfiguration.Exists() )
         {
             services.Configure<ClientRateLimitOptions>( clientConfiguration );
             hasClientRateLimit = true;
         }
 
         var cliePolicyConfiguration = App.Configuration.GetSection( "ClientRateLimitPolicies" );
-        if ( cliePolicyConfiguration != null )
+        if ( cliePolicyConfiguration.Exists() )
         {
             services.Configure<ClientRateLimitPolicies>( cliePolicyConfiguration );
         }
