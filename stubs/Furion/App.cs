@@ -2,7 +2,6 @@
  * 替身：Furion 框架的宿主部分（App、RunOptions、AppStartup 等）。
  * Furion 在此环境无法获取，这里仅实现本项目调用到的成员，交由 ASP.NET Core 完成实际工作。
  */
-using System.Reflection;
 using Microsoft.Extensions.Options;
 
 namespace Furion;
@@ -23,9 +22,9 @@ public static class App
     internal static IServiceProvider? RootServices { get; set; }
 
     /// <summary>
-    /// 扫描到的程序集
+    /// 扫描到的程序集中可实例化的类
     /// </summary>
-    internal static IReadOnlyList<Assembly> Assemblies { get; set; } = [];
+    internal static IReadOnlyList<Type> EffectiveTypes { get; set; } = [];
 
     /// <summary>
     /// 获取服务：有请求时取请求的服务，否则取根服务

@@ -56,7 +56,7 @@ public static class FurionApplicationBuilderExtensions
     public static void MapHubs(this IEndpointRouteBuilder endpoints)
     {
         var mapHub = typeof(HubEndpointRouteBuilderExtensions).GetMethod(nameof(HubEndpointRouteBuilderExtensions.MapHub), 1, [typeof(IEndpointRouteBuilder), typeof(string)])!;
-        foreach (var hub in App.Assemblies.SelectMany(assembly => assembly.GetTypes()).Where(type => type.IsClass && !type.IsAbstract && typeof(Hub).IsAssignableFrom(type)))
+        foreach (var hub in App.EffectiveTypes.Where(type => typeof(Hub).IsAssignableFrom(type)))
             mapHub.MakeGenericMethod(hub).Invoke(null, [endpoints, "/" + hub.Name]);
     }
 }

@@ -36,8 +36,8 @@ public static class Serve
 
         options.Components.ForEach(component => component.Load(builder, new ComponentContext()));
 
-        App.Assemblies = GetAssemblies(builder);
-        var types = App.Assemblies.SelectMany(assembly => assembly.GetTypes()).Where(type => type.IsClass && !type.IsAbstract).ToList();
+        var types = GetAssemblies(builder).SelectMany(assembly => assembly.GetTypes()).Where(type => type.IsClass && !type.IsAbstract).ToList();
+        App.EffectiveTypes = types;
 
         builder.Services.AddHttpContextAccessor();
         foreach (var type in types.Where(type => typeof(IScoped).IsAssignableFrom(type)))

@@ -30,9 +30,11 @@ public class ImageAbsoluteUrlContractResolver : DefaultContractResolver
         public object? GetValue(object target)
         {
             var value = inner.GetValue(target) as string;
-            var request = App.GetService<IHttpContextAccessor>()?.HttpContext?.Request;
-            if (request is null || string.IsNullOrWhiteSpace(value) || value.Contains("://")
+            if (string.IsNullOrWhiteSpace(value) || value.Contains("://")
                 || !ImageExtensions.Contains(Path.GetExtension(value.Split('?')[0]), StringComparer.OrdinalIgnoreCase))
+                return value;
+            var request = App.GetService<IHttpContextAccessor>()?.HttpContext?.Request;
+            if (request is null)
                 return value;
             return $"{request.Scheme}://{request.Host}{request.PathBase}/{value.TrimStart('/')}";
         }
