@@ -159,13 +159,13 @@ public static class RunOptionsExtensions
         AppSettingsOptions? appSettingsOptions = null;
         if (config.HasVal())
         {
-            if (config is AppSettingsOptions appSettingsOptions1)
+            if (config is AppSettingsOptions suppliedOptions)
             {
-                appSettingsOptions = appSettingsOptions1;
+                appSettingsOptions = suppliedOptions;
             }
-            else if (config is AppSettingsConfiguration appSettingsConfiguration1 && appSettingsConfiguration1.AppSettings.HasVal())
+            else if (config is AppSettingsConfiguration suppliedConfiguration && suppliedConfiguration.AppSettings.HasVal())
             {
-                appSettingsOptions = appSettingsConfiguration1.AppSettings;
+                appSettingsOptions = suppliedConfiguration.AppSettings;
             }
         }
 
@@ -208,11 +208,11 @@ public static class RunOptionsExtensions
             if (appSettingsOptions.ExternalAssemblies.HasVal())
             {
                 List<string> externalAssemblies = (appSettings.AppSettings.ExternalAssemblies ?? Array.Empty<string>()).ToList();
-                foreach (var keyVal in appSettingsOptions.ExternalAssemblies)
+                foreach (var externalAssembly in appSettingsOptions.ExternalAssemblies)
                 {
-                    if (!externalAssemblies.Contains(keyVal, StringComparer.OrdinalIgnoreCase))
+                    if (!externalAssemblies.Contains(externalAssembly, StringComparer.OrdinalIgnoreCase))
                     {
-                        externalAssemblies.Add(keyVal);
+                        externalAssemblies.Add(externalAssembly);
                     }
                 }
                 appSettings.AppSettings.ExternalAssemblies = [.. externalAssemblies.Distinct(StringComparer.OrdinalIgnoreCase)];
@@ -221,11 +221,11 @@ public static class RunOptionsExtensions
             if (appSettingsOptions.ExcludeAssemblies.HasVal())
             {
                 List<string> excludeAssemblies = (appSettings.AppSettings.ExcludeAssemblies ?? Array.Empty<string>()).ToList();
-                foreach (var keyVal in appSettingsOptions.ExcludeAssemblies)
+                foreach (var excludeAssembly in appSettingsOptions.ExcludeAssemblies)
                 {
-                    if (!excludeAssemblies.Contains(keyVal, StringComparer.OrdinalIgnoreCase))
+                    if (!excludeAssemblies.Contains(excludeAssembly, StringComparer.OrdinalIgnoreCase))
                     {
-                        excludeAssemblies.Add(keyVal);
+                        excludeAssemblies.Add(excludeAssembly);
                     }
                 }
                 appSettings.AppSettings.ExcludeAssemblies = [.. excludeAssemblies.Distinct(StringComparer.OrdinalIgnoreCase)];

@@ -81,11 +81,11 @@ public class CachingSecurityToken : ISecurityTokenValidator
     /// <summary>
     /// 检查给定的令牌是否为 32 位字母数字组成
     /// </summary>
-    /// <param name="helper">需要检查的令牌</param>
+    /// <param name="securityToken">需要检查的令牌</param>
     /// <returns><see langword="true" />  , 若令牌符合规范</returns>
-    private bool IsSecurityToken(string helper)
+    private bool IsSecurityToken(string securityToken)
     {
         return new Regex(
-            @"^[A-Za-z0-9]{8}([A-Za-z0-9]{4}){3}[A-Za-z0-9]{12}$").IsMatch(helper);
+            @"^[A-Za-z0-9]{8}([A-Za-z0-9]{4}){3}[A-Za-z0-9]{12}$").IsMatch(securityToken);
     }
 }

@@ -48,10 +48,10 @@ public static partial class ServiceCollectionExtensions
             hasClientRateLimit = true;
         }
 
-        var cliePolicyConfiguration = App.Configuration.GetSection( "ClientRateLimitPolicies" );
-        if ( cliePolicyConfiguration.Exists() )
+        var clientPolicyConfiguration = App.Configuration.GetSection( "ClientRateLimitPolicies" );
+        if ( clientPolicyConfiguration.Exists() )
         {
-            services.Configure<ClientRateLimitPolicies>( cliePolicyConfiguration );
+            services.Configure<ClientRateLimitPolicies>( clientPolicyConfiguration );
         }
 
         if ( hasIpRateLimit || hasClientRateLimit )
