@@ -40,7 +40,7 @@ public class ResponseProvider : IUnifyResultProvider
         if (metadata.Data is bool succeeded)
             return new JsonResult(RESTfulResult(metadata.StatusCode, succeeded, errors),
                 UnifyContext.GetSerializerSettings(context));
-        if (context.Result as ObjectResult is ObjectResult result)
+        if (context.Result is ObjectResult result)
             return new JsonResult(RESTfulResult(metadata.StatusCode, true, metadata.Data, errors,
                     result.DeclaredType),
                 UnifyContext.GetSerializerSettings(context));
@@ -58,8 +58,7 @@ public class ResponseProvider : IUnifyResultProvider
         {
             // 处理 401 状态码
             case StatusCodes.Status401Unauthorized:
-                var message = $"401 登录已过期，请重新登录";
-                await context.Response.WriteAsJsonAsync(RESTfulResult(statusCode, false, message),
+                await context.Response.WriteAsJsonAsync(RESTfulResult(statusCode, false, "401 登录已过期，请重新登录"),
                     App.GetOptions<JsonOptions>()?.JsonSerializerOptions);
                 break;
             // 处理 403 状态码
@@ -100,11 +99,11 @@ public class ResponseProvider : IUnifyResultProvider
         //    坑：根据不同的结果类型，返回对应的 Response 格式
         if (context.Result is not ObjectResult result) return context.Result;
         if (data is bool succeeded)
-            return new JsonResult(RESTfulResult(200, succeeded, error), UnifyContext.GetSerializerSettings(context));
-        if (context.Result as ObjectResult is ObjectResult objectResult)
-            return new JsonResult(RESTfulResult(200, true, data, error, objectResult.DeclaredType),
+            return new JsonResult(RESTfulResult(StatusCodes.Status200OK, succeeded, error), UnifyContext.GetSerializerSettings(context));
+        if (context.Result is ObjectResult objectResult)
+            return new JsonResult(RESTfulResult(StatusCodes.Status200OK, true, data, error, objectResult.DeclaredType),
                 UnifyContext.GetSerializerSettings(context));
-        return new JsonResult(RESTfulResult(200, true, data, error),
+        return new JsonResult(RESTfulResult(StatusCodes.Status200OK, true, data, error),
             UnifyContext.GetSerializerSettings(context));
     }
 
@@ -121,13 +120,13 @@ public class ResponseProvider : IUnifyResultProvider
 
         //    返回格式
         if (metadata.Data is bool succeeded)
-            return new JsonResult(RESTfulResult(metadata.StatusCode ?? 400, succeeded, metadata.ValidationResult),
+            return new JsonResult(RESTfulResult(metadata.StatusCode ?? StatusCodes.Status400BadRequest, succeeded, metadata.ValidationResult),
                 UnifyContext.GetSerializerSettings(context));
-        if (context.Result as ObjectResult is ObjectResult result)
-            return new JsonResult(RESTfulResult(metadata.StatusCode ?? 400, false, metadata.Data,
+        if (context.Result is ObjectResult result)
+            return new JsonResult(RESTfulResult(metadata.StatusCode ?? StatusCodes.Status400BadRequest, false, metadata.Data,
                     metadata.ValidationResult, result.DeclaredType),
                 UnifyContext.GetSerializerSettings(context));
-        return new JsonResult(RESTfulResult(metadata.StatusCode ?? 400, false, metadata.Data, metadata.ValidationResult),
+        return new JsonResult(RESTfulResult(metadata.StatusCode ?? StatusCodes.Status400BadRequest, false, metadata.Data, metadata.ValidationResult),
             UnifyContext.GetSerializerSettings(context));
     }
 
@@ -206,13 +205,13 @@ public class ResponseProvider : IUnifyResultProvider
     /// <param name="succeeded">是否成功</param>
     /// <param name="statusCode">状态码</param>
     /// <returns></returns>
-    private int GetErrorCode(bool succeeded, int statusCode = 200)
+    private int GetErrorCode(bool succeeded, int statusCode = StatusCodes.Status200OK)
     {
         //    请求成功时恒返回 0
         if (succeeded) return 0;
 
         //    否则使用 400 作为默认错误代码
-        return statusCode != 200 ? statusCode : StatusCodes.Status400BadRequest;
+        return statusCode != StatusCodes.Status200OK ? statusCode : StatusCodes.Status400BadRequest;
     }
 
     /// <summary>
@@ -222,7 +221,7 @@ public class ResponseProvider : IUnifyResultProvider
     /// <param name="type">返回类型</param>
     /// <param name="statusCode">状态码</param>
     /// <returns></returns>
-    private int GetErrorCode(ResponseType type, int statusCode = 200)
+    private int GetErrorCode(ResponseType type, int statusCode = StatusCodes.Status200OK)
     {
         return GetErrorCode(type == ResponseType.Success, statusCode);
     }

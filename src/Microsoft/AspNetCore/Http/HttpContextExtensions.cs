@@ -1,5 +1,4 @@
 using Furion.Extensions;
-using Microsoft.Extensions.Primitives;
 using Newtonsoft.Json;
 using RenneVik;
 using RenneVik.AspNetCore;
@@ -32,9 +31,7 @@ public static class HttpContextExtensions
         if (context != null)
         {
             // 获取 http 请求头部
-            StringValues headerValue = string.Empty;
-
-            if (string.IsNullOrWhiteSpace(value) && context.Request.Headers.TryGetValue(type, out headerValue))
+            if (context.Request.Headers.TryGetValue(type, out var headerValue))
             {
                 value = headerValue;
             }
